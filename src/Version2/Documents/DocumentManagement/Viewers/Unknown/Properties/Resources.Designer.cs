@@ -1,0 +1,77 @@
+namespace MinoTia.DocumentManagement.Unknown.Properties
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
+	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+	internal class Resources
+	{
+		private static global::System.Resources.ResourceManager resourceMan;
+
+		private static global::System.Globalization.CultureInfo resourceCulture;
+
+		internal Resources()
+		{
+		}
+
+		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static global::System.Resources.ResourceManager ResourceManager
+		{
+			get
+			{
+				if (object.ReferenceEquals(resourceMan, null))
+				{
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("MinoTia.DocumentManagement.Unknown.Properties.Resources", typeof(Resources).Assembly);
+					resourceMan = temp;
+				}
+				return resourceMan;
+			}
+		}
+
+		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static global::System.Globalization.CultureInfo Culture
+		{
+			get
+			{
+				return resourceCulture;
+			}
+			set
+			{
+				resourceCulture = value;
+			}
+		}
+
+		internal static System.Drawing.Icon TextDocumentIcon
+		{
+			get
+			{
+				object obj = ResourceManager.GetObject("TextDocumentIcon", resourceCulture);
+				return ((System.Drawing.Icon)(obj));
+			}
+		}
+
+		internal static string TextDocumentString
+		{
+			get
+			{
+				return ResourceManager.GetString("TextDocumentString", resourceCulture);
+			}
+		}
+
+		internal static System.Drawing.Icon Unknown_16_32b
+		{
+			get
+			{
+				object obj = ResourceManager.GetObject("Unknown_16_32b", resourceCulture);
+				return ((System.Drawing.Icon)(obj));
+			}
+		}
+
+		internal static System.Drawing.Icon Unknown_32_32b
+		{
+			get
+			{
+				object obj = ResourceManager.GetObject("Unknown_32_32b", resourceCulture);
+				return ((System.Drawing.Icon)(obj));
+			}
+		}
+	}
+}
