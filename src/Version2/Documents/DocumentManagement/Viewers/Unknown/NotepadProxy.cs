@@ -38,7 +38,6 @@ namespace MinoTia.DocumentManagement.Unknown
 					| NotifyFilters.Attributes 
 					| NotifyFilters.Size 
 					| NotifyFilters.LastWrite 
-					| NotifyFilters.LastAccess 
 					| NotifyFilters.CreationTime;
 
 				_watcher.EnableRaisingEvents = true;
