@@ -15,6 +15,7 @@ namespace MinoTia.DocumentManagement.Example
 	public class Program
 	{
 		private static IFile _file;
+		private static IDocumentViewer _viewer;
 
 		[STAThread]
 		public static void Main(string[] args)
@@ -50,26 +51,26 @@ namespace MinoTia.DocumentManagement.Example
 			{
 				if (viewer.CanHandleFile(_file))
 				{
-					Show(viewer, context);
+					_viewer = viewer;
+					Show(context);
 					break;
 				}
 			}
 		}
 
-		private static void Show(IDocumentViewer viewer, DMContext context)
+		private static void Show(DMContext context)
 		{
-			viewer.Initialize(null, _file, context);
-			viewer.ViewerDiscarded += new ViewerDiscardedEventHandler(viewer_ViewerDiscarded);
+			_viewer.Initialize(null, _file, context);
+			_viewer.ViewerDiscarded += new ViewerDiscardedEventHandler(viewer_ViewerDiscarded);
 			Form form = new Form();
-			form.Text = viewer.DisplayName;
-			form.Icon = viewer.GetIcon(_file);
-			Control preview = viewer.Preview.Control;
+			form.Text = _viewer.DisplayName;
+			form.Icon = _viewer.GetIcon(_file);
+			Control preview = _viewer.Preview.Control;
 			preview.Visible = true;
 			form.Controls.Add(preview);
 			Button open = new Button();
 			open.Text = "Open";
 			open.Dock = DockStyle.Bottom;
-			open.Tag = viewer;
 			open.Click += new EventHandler(open_Click);
 			form.Controls.Add(open);
 			Application.Run(form);
@@ -79,7 +80,7 @@ namespace MinoTia.DocumentManagement.Example
 		{
 			try
 			{
-				((IDocumentViewer)((Button)sender).Tag).Open();
+				_viewer.Open();
 			}
 			catch (Exception ex)
 			{
@@ -89,7 +90,7 @@ namespace MinoTia.DocumentManagement.Example
 
 		private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
 		{
-			Console.WriteLine("Open failed: " + e.Exception.Message);
+			Console.WriteLine("Error: " + e.Exception.Message);
 		}
 
 		private static void viewer_ViewerDiscarded(object sender, ViewerDiscardedEventArgs e)
