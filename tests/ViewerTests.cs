@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -132,8 +133,31 @@ namespace MinoTia.DocumentManagement.Unknown.Tests
 			Thread.Sleep(500);
 			int settled = discarded;
 			Thread.Sleep(1000);
-			File.Delete(copies[0]);
 			Assert.AreEqual(settled, discarded);
+			// Opening again, as Print and ShowPrintPreview also do, adds no second handler to the Watcher.
+			UnknownDocumentViewer unknown = new UnknownDocumentViewer();
+			unknown.Initialize(null, file, new DMContext());
+			int handlers = WatcherHandlers();
+			foreach (TestDelegate open in new TestDelegate[] { viewer.Open, unknown.Open, delegate { unknown.Print(1); }, unknown.ShowPrintPreview })
+			{
+				try
+				{
+					open();
+				}
+				catch (Win32Exception)
+				{
+				}
+			}
+			foreach (string copy in Directory.GetFiles(Path.GetTempPath(), "GUID*FNAME" + name))
+				File.Delete(copy);
+			Assert.AreEqual(handlers + 1, WatcherHandlers());
+		}
+
+		private static int WatcherHandlers()
+		{
+			FieldInfo field = typeof(TextDocumentViewer).Assembly.GetType("MinoTia.DocumentManagement.Unknown.Watcher").GetField("FileChanged", BindingFlags.NonPublic | BindingFlags.Static);
+			Delegate handlers = (Delegate)field.GetValue(null);
+			return handlers.GetInvocationList().Length;
 		}
 
 		[Test]

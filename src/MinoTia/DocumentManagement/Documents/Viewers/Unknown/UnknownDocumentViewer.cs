@@ -103,6 +103,7 @@ namespace MinoTia.DocumentManagement.Viewers
 			_fileName = DocumentManagementUtility.CreateFile(fname,  _document.Data);
 
 			Watcher.Add(_fileName);
+			Watcher.FileChanged -= new FileChangedEvent(Watcher_FileChanged);
 			Watcher.FileChanged += new FileChangedEvent(Watcher_FileChanged);
 
 		

@@ -113,6 +113,7 @@ namespace MinoTia.DocumentManagement.Unknown
 			string fname = "GUID" + Guid.NewGuid().ToString().Replace("-","_") + "FNAME"  + _file.Name;
 			_fileName = DocumentManagementUtility.CreateFile(fname,  _file.Data);
 			Watcher.Add(_fileName);
+			Watcher.FileChanged -= new FileChangedEvent(Watcher_FileChanged);
 			Watcher.FileChanged += new FileChangedEvent(Watcher_FileChanged);
 
 			DiagnosticsProcess.Start(_fileName);
