@@ -130,8 +130,7 @@ namespace MinoTia.DocumentManagement.Unknown
 				}
 
 				_preview.Text = text;
-				PreviewControlBase preview = new PreviewControlBase(_preview, null, null);
-				return preview;
+				return new PreviewControlBase(_preview, null, null);
 			}
 
 		}

@@ -82,7 +82,7 @@ namespace MinoTia.DocumentManagement.Viewers
         }
         public void Initialize(ITemplate template, IFile document, DMContext data)
         {
-            _document = (IFile)document;
+            _document = document;
             _context = data;
         }
         /// <summary>
@@ -114,8 +114,7 @@ namespace MinoTia.DocumentManagement.Viewers
         {
             get
             {
-				PreviewControlBase preview = new PreviewControlBase(this.GetForm, null, null);
-				return preview;
+				return new PreviewControlBase(this.GetForm, null, null);
             }
         }
         public void Print(int copies)
@@ -251,7 +250,7 @@ namespace MinoTia.DocumentManagement.Viewers
         private string GetMimeType(string extension)
         {
             extension = extension.ToLower();
-            switch (extension.ToLower())
+            switch (extension)
             {
                 case "pdf":
                     return "application/pdf";
