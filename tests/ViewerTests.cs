@@ -119,7 +119,7 @@ namespace MinoTia.DocumentManagement.Unknown.Tests
 			}
 			catch (Win32Exception)
 			{
-				// Mono 6.8 can't launch the document's application (../shared/JOBS.md).
+				// Mono 6.8 can't launch the document's application (see README.md).
 			}
 			string[] copies = Directory.GetFiles(Path.GetTempPath(), "GUID*FNAME" + name);
 			Assert.AreEqual(1, copies.Length);
