@@ -20,7 +20,7 @@ namespace MinoTia.DocumentManagement.Unknown
 
     class Watcher
 	{
-		//**! presently the watcher does nto storea reference to the document so typeList 
+		//**! presently the watcher does nto storea reference to the document so _watchedDocuments 
 		//** will increase sizes over time
 		static Hashtable _watchedDocuments = new Hashtable();
 		static System.IO.FileSystemWatcher _watcher = new System.IO.FileSystemWatcher();
